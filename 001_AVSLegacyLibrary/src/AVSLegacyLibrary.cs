@@ -73,6 +73,7 @@ namespace AVSLegacyLibrary
 
         public static void Log(string txt)
         {
+            AVS2.Client.Log(txt);
         }
 
         public static void DisplayConnectionError()

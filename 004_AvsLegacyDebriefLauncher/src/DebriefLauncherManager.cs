@@ -50,9 +50,8 @@ namespace AvsLegacyDebriefLauncher
                 if (indexOfLangTag >= 0)
                 {
                     languageToUse = commandLine.Substring(indexOfLangTag + 5, 2);
-                    commandLine = commandLine.Substring(0, indexOfLangTag)
-                        + commandLine.Substring(indexOfLangTag, 7)
-                        + commandLine.Substring(indexOfLangTag + 7);
+                    commandLine = (commandLine.Substring(0, indexOfLangTag)
+                        + commandLine.Substring(indexOfLangTag + 7)).Trim();
                 }
 
                 int indexOfSystemInfoTag = commandLine.IndexOf("sysinfo:");
@@ -64,9 +63,8 @@ namespace AvsLegacyDebriefLauncher
                     if (indexOfQuestionMark < 0)
                         indexOfQuestionMark = commandLine.IndexOf(' ', indexOfSystemInfoTag);
                     int charsBetween = indexOfQuestionMark - indexOfSystemInfoTag + 1;
-                    commandLine = commandLine.Substring(0, indexOfSystemInfoTag)
-                        + commandLine.Substring(indexOfSystemInfoTag, charsBetween)
-                        + commandLine.Substring(indexOfSystemInfoTag + charsBetween);
+                    commandLine = (commandLine.Substring(0, indexOfSystemInfoTag)
+                        + commandLine.Substring(indexOfSystemInfoTag + charsBetween)).Trim();
                 }
             }
             catch (Exception ex)
@@ -685,7 +683,7 @@ namespace AvsLegacyDebriefLauncher
                             + "\t<Recordings/>\n"
                             + "</Simulation>";
 
-                    StreamWriter simulationActivityWriter = File.CreateText(tempFilePath + "\\SimulationActivity.xml");
+                    StreamWriter simulationActivityWriter = File.CreateText(tempFilePath + "\\simulationactivity.xml");
                     simulationActivityWriter.Write(simulationActivityString);
                     simulationActivityWriter.Close();
 
@@ -721,8 +719,6 @@ namespace AvsLegacyDebriefLauncher
                         return ResultEnum.SimViewLaunched;
                     }
 
-                    // The file was written as SimulationActivity.xml; this lower-case name finds
-                    // it only because Windows file names ignore case.
                     if (!Client.AddFile(Client.SessionIDAsString(), Path.Combine(tempFilePath, "simulationactivity.xml"), "SimulationActivity.xml"))
                     {
                         try
