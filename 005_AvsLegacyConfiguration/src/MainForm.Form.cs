@@ -156,9 +156,17 @@ namespace Simview_Configurator
             TestConnectionRequest state = new TestConnectionRequest();
             state.form = this;
             state.addSimView = addSimView;
-            state.request = WebRequest.Create(string.Format("http://{0}/", targetAddressBox.Text.Trim()));
             connectionLabel.Text = "Connecting...";
-            state.request.BeginGetResponse(new AsyncCallback(TestConnectionDone), state);
+            try
+            {
+                state.request = WebRequest.Create(string.Format("http://{0}/", targetAddressBox.Text.Trim()));
+                state.request.BeginGetResponse(new AsyncCallback(TestConnectionDone), state);
+            }
+            catch (UriFormatException)
+            {
+                // An address that makes no URL cannot answer.
+                ConnectionTested(addSimView, false);
+            }
         }
 
         private static void TestConnectionDone(IAsyncResult result)
