@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using AvsLegacyDebriefLauncher;
 using ICSharpCode.SharpZipLib.Zip;
+using Microsoft.Win32;
 using Xunit;
 
 namespace AvsLegacySupport.Tests
@@ -135,13 +137,36 @@ namespace AvsLegacySupport.Tests
         }
 
         [Fact]
-        public void AFolderWithoutRecordingsIsLeftToTheDebriefViewer()
+        public void AFolderWithoutRecordingsIsHandedToTheOriginalDebriefViewer()
         {
-            string folder = TestFolder.Create();
+            string folder = Path.Combine(TestFolder.Create(), "no recordings");
+            Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "Scenario.xml"), EventLog(""));
             File.WriteAllText(Path.Combine(folder, "temp1.wmv"), "webcam");
+            string viewer = Path.Combine(TestFolder.Create(), "viewer.sh");
+            File.WriteAllText(viewer, "#!/bin/sh\necho \"$*\" > \"$0.args\"\n");
+            Process.Start("chmod", "+x \"" + viewer + "\"").WaitForExit();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Zalrevel Medical\\DebriefViewer"))
+            {
+                key.SetValue("OrigPath", viewer);
+                key.Flush();
+            }
 
-            Assert.Equal(DebriefLauncherManager.ResultEnum.PleaseLaunchDebriefViewer, Launch(folder, new List<string>()));
+            try
+            {
+                string launcher = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin", "SimView Extension Debrief Launcher.exe"));
+                Process.Start(new ProcessStartInfo("mono", "\"" + launcher + "\" " + folder) { UseShellExecute = false }).WaitForExit();
+                for (int i = 0; i < 100 && !File.Exists(viewer + ".args"); i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+
+                Assert.Equal(folder, File.ReadAllText(viewer + ".args").Trim());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree("Software\\Zalrevel Medical\\DebriefViewer", false);
+            }
         }
 
         [Fact]
