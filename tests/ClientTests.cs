@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using AVS2;
+using Microsoft.Win32;
 using Xunit;
 
 namespace AvsLegacySupport.Tests
@@ -43,6 +45,11 @@ namespace AvsLegacySupport.Tests
                 Assert.True(Client.SessionClose(session));
                 Assert.True(Client.Disconnect(session));
                 Assert.False(Client.IsConnected);
+                // Disconnect forgets the host: what is asked after it reaches no server and fails.
+                Assert.False(Client.StartRecording(session));
+                Assert.False(Client.SessionClose(session));
+                Assert.False(Client.ImportVideoSession(session, video));
+                Assert.False(Client.AddFile(session, single));
 
                 string details = service.Details(session);
                 Assert.Contains("Closed: yes", details);
@@ -71,6 +78,35 @@ namespace AvsLegacySupport.Tests
 
                 Assert.Contains("<SimulationName>Legacy Recording</SimulationName>", untitled);
                 Assert.Contains("<SimulationName>Airway &lt;1&gt;</SimulationName>", titled);
+            }
+        }
+
+        [Fact]
+        public void TheViewerUrlIsFoundWhileTheViewerRunsAndHasSetItsPort()
+        {
+            string viewer = Path.Combine(TestFolder.Create(), "avsLite");
+            File.Copy("/bin/sleep", viewer);
+            Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Zalrevel Medical\\SimViewer", "InstallPath", viewer);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Zalrevel Medical\\SimViewer"))
+            {
+                key.SetValue("ServerName", "localhost");
+                key.DeleteValue("Port", false);
+            }
+            Assert.False(Debrief.UpdateSimViewerURL(viewer));
+
+            Process running = Process.Start(viewer, "30");
+            try
+            {
+                Assert.False(Debrief.UpdateSimViewerURL(viewer));
+                Registry.SetValue("HKEY_CURRENT_USER\\Software\\Zalrevel Medical\\SimViewer", "Port", 8080);
+                Assert.True(Debrief.tryUpdateSimViewerURL(Guid.NewGuid().ToString()));
+                Assert.Equal("localhost:8080", Debrief.SimViewerURL);
+            }
+            finally
+            {
+                running.Kill();
+                Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\Zalrevel Medical\\SimViewer", false);
+                Registry.CurrentUser.DeleteSubKeyTree("Software\\Zalrevel Medical\\SimViewer", false);
             }
         }
 

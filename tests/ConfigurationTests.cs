@@ -123,13 +123,15 @@ namespace AvsLegacySupport.Tests
             string launcher = ToolFolder + "\\SimView Extension Debrief Launcher.exe";
 
             Assert.Empty(InstallationManager.Get().InstallLegacySupport());
+            // A second install keeps what the first one saved of the viewer and the association.
+            Assert.Empty(InstallationManager.Get().InstallLegacySupport());
 
             Assert.Equal(launcher, DebriefValue("Path"));
             Assert.Equal(ToolFolder, DebriefValue("InstallPath"));
             Assert.Null(DebriefValue("OrigPath"));
             Assert.Equal("OldViewerFile", DebriefValue("OrigSSSPath"));
             Assert.Equal("AvsLegacyLauncherFile", Registry.GetValue("HKEY_CLASSES_ROOT\\.sss", "", null));
-            Assert.Equal(launcher + " %1", Registry.GetValue("HKEY_CLASSES_ROOT\\AvsLegacyLauncherFile\\Shell\\Open\\Command", "", null));
+            Assert.Equal("\"" + launcher + "\" \"%1\"", Registry.GetValue("HKEY_CLASSES_ROOT\\AvsLegacyLauncherFile\\Shell\\Open\\Command", "", null));
 
             Assert.Empty(InstallationManager.Get().RemoveLegacySupport());
 
@@ -152,8 +154,32 @@ namespace AvsLegacySupport.Tests
             Assert.Empty(InstallationManager.Get().RemoveLegacySupport());
 
             Assert.Equal("/opt/viewer/DebriefViewer.exe", DebriefValue("Path"));
+            Assert.Equal("/opt/viewer", DebriefValue("InstallPath"));
             Assert.Equal("/opt/viewer/DebriefViewer.exe", Registry.GetValue("HKEY_LOCAL_MACHINE\\" + Products + "DebriefViewer\\Latest Version", "PathToExe", null));
             Assert.Equal("", Registry.GetValue("HKEY_CLASSES_ROOT\\.sss", "", null));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AnInstallThatFailsPartwayPutsTheOriginalsBack(bool dependencyMissing)
+        {
+            string ri = InstallSimJunior();
+            if (dependencyMissing)
+            {
+                File.Delete(Path.Combine(ToolFolder, "toReplace", "avs2_lib.dll"));
+            }
+            else
+            {
+                // The second file's backup cannot be written, after the first file was replaced.
+                Directory.CreateDirectory(Path.Combine(ToolFolder, "backupSimJunior"));
+                Process.Start("ln", "-s /nonexistent/folder/hikplaym4.dll \"" + Path.Combine(ToolFolder, "backupSimJunior", "hikplaym4.dll") + "\"").WaitForExit();
+            }
+
+            Assert.NotEmpty(InstallationManager.Get().InstallLegacySupport());
+
+            Assert.Equal("original client", File.ReadAllText(Path.Combine(ri, "hikclient.dll")));
+            Assert.Equal("original player", File.ReadAllText(Path.Combine(ri, "hikplaym4.dll")));
         }
 
         [Fact]

@@ -104,8 +104,9 @@ namespace AvsLegacySupport.Tests
                 Assert.Contains("<string>" + second + "</string>", uploadInfo);
                 Assert.Contains("Airway Training", ZipText(package, "simulationactivity.xml"));
 
-                // The second launch finds the saved upload and opens the same session again.
-                Assert.Equal(DebriefLauncherManager.ResultEnum.SimViewLaunched, Launch(package, callbacks));
+                // The second launch finds the saved upload and opens the same session again; a
+                // system-info tag at the end of the command line is taken off the package path.
+                Assert.Equal(DebriefLauncherManager.ResultEnum.SimViewLaunched, Launch(package + " sysinfo:SJ-1.2", callbacks));
                 Assert.Single(service.SessionFolders());
                 Assert.Single(callbacks);
             }
@@ -167,6 +168,26 @@ namespace AvsLegacySupport.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree("Software\\Zalrevel Medical\\DebriefViewer", false);
             }
+        }
+
+        private class FolderLauncher : DebriefLauncherManager
+        {
+            public ResultEnum Evaluate(string folder)
+            {
+                return EvaluateDebriefAndLaunch("", folder, "", null);
+            }
+        }
+
+        [Fact]
+        public void SectionLinesWithoutASectionAreSkipped()
+        {
+            string folder = TestFolder.Create();
+            File.WriteAllText(Path.Combine(folder, "videosections.txt"), "[Sections]\r\n\r\nSection:1=0;DS1_temp2.mp4\r\n");
+            File.WriteAllText(Path.Combine(folder, "DS1_temp2.mp4"), RecordingFile("", Guid.NewGuid().ToString()));
+
+            // The heading and the blank line are passed over; the one section's recording names no
+            // server, so the package goes to the other viewer.
+            Assert.Equal(DebriefLauncherManager.ResultEnum.PleaseLaunchDebriefViewer, new FolderLauncher().Evaluate(folder));
         }
 
         [Fact]

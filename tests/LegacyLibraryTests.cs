@@ -55,6 +55,9 @@ namespace AvsLegacySupport.Tests
             Assert.Equal(records, content.Split(new[] { record }, StringSplitOptions.None).Length - 1);
             // The bytes before the first record are left as they were.
             Assert.Equal(original.Substring(0, original.IndexOf("<Recording")), content.Substring(0, content.IndexOf("<Recording")));
+            // So are the bytes after the last record: the video data goes on right behind it.
+            int tail = original.LastIndexOf("</Recording>") + "</Recording>".Length;
+            Assert.Equal(original.Substring(tail), content.Substring(tail));
 
             string folder = Path.GetDirectoryName(written);
             foreach (int n in Enumerable.Range(0, 4))

@@ -129,10 +129,10 @@ namespace AVSLegacyLibrary
                         if (end < 0)
                             break;
 
-                        // The replaced span runs from "<Recording" through "</Recording>" plus one
-                        // extra character, so the file length never changes; e.g. a 90-character
-                        // span takes the new element padded with spaces to 90.
-                        int len = end - index + ("</Recording>").Length + 1;
+                        // The replaced span runs from "<Recording" through "</Recording>", so the
+                        // file length never changes; e.g. a 90-character span takes the new
+                        // element padded with spaces to 90.
+                        int len = end - index + ("</Recording>").Length;
 
                         // The new element must fit inside the existing span; a longer one would
                         // shift every byte after it, so it is rejected instead.

@@ -45,7 +45,7 @@ namespace AVS2
 
         public static bool tryUpdateSimViewerURL(string sessionId)
         {
-
+            errorMessages.Clear();
 
             string exe = getSimViewerPath();
             if(string.IsNullOrEmpty(exe))
@@ -92,20 +92,26 @@ namespace AVS2
         {
             if (Process.GetProcessesByName("avsLite").Count() > 0)
             {
-                // The key is opened with CreateSubKey so it exists, but a missing Port value makes
-                // ToString throw. The exception is not caught here.
-                string server = (string)Registry.CurrentUser.CreateSubKey(@"Software\Zalrevel Medical\SimViewer").GetValue("ServerName");
-                string port = Registry.CurrentUser.CreateSubKey(@"Software\Zalrevel Medical\SimViewer").GetValue("Port").ToString();
-                // The URL is the ServerName and Port values joined with a colon. For example,
-                // "localhost" and 8080 give "localhost:8080", with no scheme added.
-                simViewerURL = server + ":" + port;
-                return true;
+                // The key is opened with CreateSubKey so it exists; a viewer that has not written
+                // its Port value yet is reported like one that is not started.
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Zalrevel Medical\SimViewer"))
+                {
+                    string server = (string)key.GetValue("ServerName");
+                    object port = key.GetValue("Port");
+                    // The URL is the ServerName and Port values joined with a colon. For example,
+                    // "localhost" and 8080 give "localhost:8080", with no scheme added.
+                    if (port != null)
+                    {
+                        simViewerURL = server + ":" + port.ToString();
+                        return true;
+                    }
+                }
+                errorMessages.AppendLine("SimViewer has not set its port!");
             }else{
                 errorMessages.AppendLine("SimViewer is not started!");
             }           
-            // When avsLite is not running, this appends to the static errorMessages and nothing
-            // clears it. After the first failure, every later call returns false and the message
-            // text keeps growing.
+            // Both failures append to the static errorMessages, which tryUpdateSimViewerURL clears
+            // before each try.
             return errorMessages.Length == 0;
         }
     }
@@ -218,8 +224,8 @@ namespace AVS2
         private static System.Net.WebRequest CreateRequest(string url, string method)
         {
             
-            // An empty HostName makes every request builder return null instead of throwing. Each
-            // caller treats a null request as doing nothing.
+            // An empty HostName makes every request builder return null instead of throwing. The
+            // recording, close, import and upload calls then report a failure.
             if(!IsInitialized)
             {
                 Log("AVS2.CreateRequest: AVS2 connection not initialized");
@@ -515,6 +521,8 @@ namespace AVS2
                             long responseLength = responce.ContentLength;
                         }
                     }
+                    else
+                        return false;
 
                 }
 
@@ -588,6 +596,8 @@ namespace AVS2
                             long responseLength = responce.ContentLength;
                         }
                     }
+                    else
+                        return false;
 
                 }
 
@@ -693,6 +703,7 @@ namespace AVS2
                 {
                     lock (lockObject)
                     {
+                        bool saved = false;
                         using (FileStream fs = new FileStream(SaveFileDialog1.FileName, FileMode.Create, FileAccess.Write))
                         {
                             ICSharpCode.SharpZipLib.Zip.ZipOutputStream zos = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fs);
@@ -749,16 +760,23 @@ namespace AVS2
                                     if (!writeFailed)
                                     {
                                         MessageBox.Show("The session data is now saved!");
+                                        saved = true;
                                     }
                                 }
                             }
+                        }
+                        // A folder that cannot be read, or a failed write, leaves no file behind.
+                        if (!saved)
+                        {
+                            File.Delete(SaveFileDialog1.FileName);
+                            MessageBox.Show("The session data could not be saved!");
+                            return false;
                         }
                     }
                 }
             }
 
-            // This returns true whether the user cancels, the source folder is missing, or writing
-            // fails. Only the confirmation message shows that the save succeeded.
+            // This returns true when the session is saved or the user cancels.
             return true;
         }
 
@@ -789,6 +807,8 @@ namespace AVS2
                     // upload.
                     request.GetResponse().Dispose();
                 }
+                else
+                    return false;
             }
             catch(Exception ex)
             {
@@ -855,6 +875,8 @@ namespace AVS2
                             long responseLength = responce.ContentLength;
                         }
                     }
+                    else
+                        return false;
 
                 }
 

@@ -62,6 +62,9 @@ namespace AvsLegacyDebriefLauncher
                         indexOfQuestionMark = commandLine.IndexOf('?', indexOfSystemInfoTag);
                     if (indexOfQuestionMark < 0)
                         indexOfQuestionMark = commandLine.IndexOf(' ', indexOfSystemInfoTag);
+                    // With no delimiter the tag runs to the end of the command line.
+                    if (indexOfQuestionMark < 0)
+                        indexOfQuestionMark = commandLine.Length - 1;
                     int charsBetween = indexOfQuestionMark - indexOfSystemInfoTag + 1;
                     commandLine = (commandLine.Substring(0, indexOfSystemInfoTag)
                         + commandLine.Substring(indexOfSystemInfoTag + charsBetween)).Trim();
@@ -530,8 +533,9 @@ namespace AvsLegacyDebriefLauncher
                         try
                         {
                             XmlSerializer serializer = new XmlSerializer(typeof(SapsSummary));
-                            StreamReader myReader = File.OpenText(summaryFile);
-                            SapsSummary summary = (SapsSummary)serializer.Deserialize(myReader);
+                            SapsSummary summary;
+                            using (StreamReader myReader = File.OpenText(summaryFile))
+                                summary = (SapsSummary)serializer.Deserialize(myReader);
 
                             // "N/A" is treated like an empty field and left out.
                             if (summary.InstructorCrew.Length > 0 && summary.InstructorCrew != "N/A")
@@ -548,9 +552,7 @@ namespace AvsLegacyDebriefLauncher
                             {
                                 comments = String.Format(AvsLegacyDebriefLauncher.Properties.Resources.SapsSummaryCommentsFormatter, summary.Comments);
                             }
-                            // On a deserialize failure the reader is left to the runtime; the
-                            // fields already filled stay in use.
-                            myReader.Close();
+                            // On a failure the fields already filled stay in use.
                         }
                         catch (Exception ex)
                         {
@@ -716,6 +718,7 @@ namespace AvsLegacyDebriefLauncher
                         }
 
                         MessageBox.Show(AvsLegacyDebriefLauncher.Properties.Resources.ErrorFailedToUpload, AvsLegacyDebriefLauncher.Properties.Resources.ErrorTitle);
+                        AVS2.Client.Disconnect(AVS2.Client.SessionIDAsString());
                         return ResultEnum.SimViewLaunched;
                     }
 
@@ -730,6 +733,7 @@ namespace AvsLegacyDebriefLauncher
                             Console.WriteLine(ex.ToString());
                         }
                         MessageBox.Show(AvsLegacyDebriefLauncher.Properties.Resources.ErrorFailedToUpload, AvsLegacyDebriefLauncher.Properties.Resources.ErrorTitle);
+                        AVS2.Client.Disconnect(AVS2.Client.SessionIDAsString());
                         return ResultEnum.SimViewLaunched;
                     }
 
@@ -833,21 +837,24 @@ namespace AvsLegacyDebriefLauncher
             // Once read in, documents might start and stop across byte boundaries, so I'll also keep track of where the last read block ended
             byte[] tempBytes = new byte[200000];
             StreamReader dspr2ReadStreamReader = File.OpenText(sectionDsprFilename);
+            Decoder utf8Decoder = System.Text.Encoding.UTF8.GetDecoder();
             string tempString = string.Empty;
             string startTag = "<Recording>";
             string endTag = "</Recording>";
 
             while (true)
             {
-                // Reading the base stream directly bypasses the reader's own decoding; each block
-                // is decoded as UTF-8 on its own.
+                // Reading the base stream directly bypasses the reader's own decoding; the blocks
+                // are decoded as UTF-8 by one decoder, which keeps a character split between two.
                 int bytesRead = dspr2ReadStreamReader.BaseStream.Read(tempBytes, 0, 200000);
                 if (bytesRead == 0)
                 {
                     break;
                 }
 
-                string latestBitString = System.Text.Encoding.UTF8.GetString(tempBytes, 0, bytesRead);
+                char[] latestChars = new char[utf8Decoder.GetCharCount(tempBytes, 0, bytesRead)];
+                utf8Decoder.GetChars(tempBytes, 0, bytesRead, latestChars, 0);
+                string latestBitString = new string(latestChars);
 
                 tempString += latestBitString;
 
@@ -916,6 +923,7 @@ namespace AvsLegacyDebriefLauncher
                 }
             }
 
+            dspr2ReadStreamReader.Close();
             return outputExportSections;
         }
 
@@ -980,7 +988,7 @@ namespace AvsLegacyDebriefLauncher
                 // or the exception goes to the caller.
                 int indexEndNameTag = line.IndexOf("=");
                 int indexStartNameTag = line.IndexOf(":");
-                int indexSectionEnd = line.IndexOf(";", indexEndNameTag);
+                int indexSectionEnd = indexEndNameTag >= 0 ? line.IndexOf(";", indexEndNameTag) : -1;
 
                 if (indexEndNameTag >= 0 && indexStartNameTag >= 0)
                 {

@@ -31,8 +31,9 @@ namespace AvsLegacyDebriefLauncher
 
         private void Form1_Shown(object sender, EventArgs e)
         {
-            // The .sss association passes %1 unquoted, so a path with spaces arrives as several
-            // arguments and is joined again here.
+            // The package path and any tags after it (lang:, sysinfo:) are joined into the one
+            // command line that the manager takes apart; a path started unquoted, with spaces,
+            // is joined again too.
             string commandLine = string.Join(" ", Environment.GetCommandLineArgs().Skip(1));
 
             DebriefLauncherManager.ResultEnum result = new DebriefLauncherManager().EvaluateDebriefAndLaunch(commandLine, () =>

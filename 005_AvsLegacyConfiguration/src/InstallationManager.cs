@@ -336,10 +336,8 @@ namespace AvsLegacyConfiguration
                 try
                 {
                     var DebriefKeyO = Registry.LocalMachine.CreateSubKey(DEBRIEF_KEY);
-                    // Path is deleted first and outside the inner try, so if it is already gone
-                    // the whole revert reports a failure, while missing InstallPath or "Latest
-                    // Version" are ignored.
-                    DebriefKeyO.DeleteValue("Path");
+                    // Path, InstallPath and "Latest Version" that are already gone are ignored.
+                    DebriefKeyO.DeleteValue("Path", false);
                     try
                     {
                         DebriefKeyO.DeleteValue("InstallPath");
@@ -360,9 +358,8 @@ namespace AvsLegacyConfiguration
                 {
                     var DebriefKey = Registry.LocalMachine.CreateSubKey(DEBRIEF_KEY);
                     DebriefKey.SetValue("Path", debriefKeyValue);
-                    // Restore writes the saved executable path into both Path and InstallPath, so
-                    // InstallPath becomes a file path rather than the folder install wrote.
-                    DebriefKey.SetValue("InstallPath", debriefKeyValue.ToString());
+                    // InstallPath gets the folder of the saved executable, as install wrote a folder.
+                    DebriefKey.SetValue("InstallPath", Path.GetDirectoryName(debriefKeyValue.ToString()));
                     var DLVKey = DebriefKey.CreateSubKey("Latest Version");
                     DLVKey.SetValue("PathToExe", debriefKeyValue.ToString());
                 }
@@ -470,8 +467,10 @@ namespace AvsLegacyConfiguration
                 try
                 {
                     //okay, we found Debrief already installed in the root location. Lets hook the file handler in, and
-                    //redirect everything to use the Simview extension
-                    Registry.SetValue(debriefKeyLocation, "OrigPath", debriefKeyValue);
+                    //redirect everything to use the Simview extension; a Path that is already the launcher, from an
+                    //earlier install, keeps the OrigPath that install saved
+                    if (!debriefKeyValue.ToString().EndsWith("\\SimView Extension Debrief Launcher.exe"))
+                        Registry.SetValue(debriefKeyLocation, "OrigPath", debriefKeyValue);
                     Registry.SetValue(debriefKeyLocation, "Path", Path.GetDirectoryName(Application.ExecutablePath) + "\\SimView Extension Debrief Launcher.exe");
                     Registry.SetValue(debriefKeyLocation, "InstallPath", Path.GetDirectoryName(Application.ExecutablePath));
                     var DebriefKey = Registry.LocalMachine.CreateSubKey(DEBRIEF_KEY);
@@ -491,25 +490,29 @@ namespace AvsLegacyConfiguration
                 //now lets get the startup key for .sss files
                 var DebriefKey = Registry.LocalMachine.CreateSubKey(DEBRIEF_KEY);
                 // The default value is read before being replaced so remove can put it back; a
-                // missing .sss key gives null, stored as an empty string.
+                // missing .sss key gives null, stored as an empty string. The launcher's own
+                // class, left by an earlier install, is not saved over the original.
                 string origSSS = (string)Registry.GetValue(SSS_KEY, "", "");
                 if (origSSS == null)
                 {
                     origSSS = "";
                 }
                 //save that for later, when we uninstall Simview Extensions
-                DebriefKey.SetValue("OrigSSSPath", origSSS);
+                if (origSSS != "AvsLegacyLauncherFile")
+                    DebriefKey.SetValue("OrigSSSPath", origSSS);
+                DebriefKey.Close();
 
                 //now when a .sss file is double clicked, lets make sure it hands-off via our launcher
                 Registry.SetValue(SSS_KEY, "", "AvsLegacyLauncherFile");
-                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile");
-                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile\\Shell");
-                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile\\Shell\\Open");
+                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile").Close();
+                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile\\Shell").Close();
+                Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile\\Shell\\Open").Close();
                 var Command =Registry.ClassesRoot.CreateSubKey("AvsLegacyLauncherFile\\Shell\\Open\\Command");
                 
-                // The launcher path contains spaces and is not quoted, and %1 is also unquoted, so
-                // session paths are passed exactly as written here.
-                Command.SetValue("", Path.GetDirectoryName(Application.ExecutablePath) + "\\SimView Extension Debrief Launcher.exe %1");
+                // The launcher path contains spaces, and so may a session path: both are quoted,
+                // so each reaches the launcher whole.
+                Command.SetValue("", "\"" + Path.GetDirectoryName(Application.ExecutablePath) + "\\SimView Extension Debrief Launcher.exe\" \"%1\"");
+                Command.Close();
             }
             catch (Exception e)
             {
@@ -567,12 +570,14 @@ namespace AvsLegacyConfiguration
                         string backupTargetPath = backup + "\\" + file;
                         if (!File.Exists(replacedTargetPath))
                         {
-                            // A missing product file stops this product with an error, but files
-                            // already replaced in earlier iterations stay replaced.
+                            // A missing product file stops this product with an error, and files
+                            // already replaced in earlier iterations get their originals back.
+                            RestoreReplacedFiles(backup, productFolder, file);
                             return new string[] { String.Format(Resources.ERROR_FileNotFound, replacedTargetPath) }.ToList<string>();
                         }
                         if (!File.Exists(replacementSourcePath))
                         {
+                            RestoreReplacedFiles(backup, productFolder, file);
                             return new string[] { String.Format(Resources.ERROR_FileNotFound, replacementSourcePath) }.ToList<string>();
                         }
                         // The original is backed up before it is overwritten; the copy uses
@@ -582,11 +587,10 @@ namespace AvsLegacyConfiguration
                     }
                     catch (Exception e)
                     {
-                        if (Directory.Exists(backup))
+                        // The backup folder is deleted on failure only once the files replaced
+                        // earlier in this loop have their originals back.
+                        if (RestoreReplacedFiles(backup, productFolder, file) && Directory.Exists(backup))
                         {
-                            // Deleting the backup folder on failure also removes backups of files
-                            // replaced earlier in this loop, which are then left in the product
-                            // folder with no copy to restore.
                             Directory.Delete(backup, true);
                         }
                         return new string[] { String.Format(Resources.ERROR_ExceptionCopying, pi.ProductName) }.ToList<string>();
@@ -601,7 +605,7 @@ namespace AvsLegacyConfiguration
                     string depenFileTarget = productFolder + "\\" + depenFile;
                     if(!System.IO.File.Exists(depenFileSource))
                     {
-                        if (Directory.Exists(backup))
+                        if (RestoreReplacedFiles(backup, productFolder, null) && Directory.Exists(backup))
                         {
                             Directory.Delete(backup, true);
                         }
@@ -609,11 +613,38 @@ namespace AvsLegacyConfiguration
                     }
                     // Dependencies are copied over any existing files and are never backed up or
                     // removed by RemoveLegacySupport.
-                    System.IO.File.Copy(depenFileSource, depenFileTarget, true);
+                    try
+                    {
+                        System.IO.File.Copy(depenFileSource, depenFileTarget, true);
+                    }
+                    catch (Exception e)
+                    {
+                        return new string[] { String.Format(Resources.ERROR_ExceptionCopying, pi.ProductName) }.ToList<string>();
+                    }
                 }
                 #endregion
             }
             return new List<string>();
+        }
+
+        /// <summary>
+        /// Puts the backed-up originals back over the replaced files that come before failedFile
+        /// (all of them when it is null); false when one of them could not be put back
+        /// </summary>
+        protected bool RestoreReplacedFiles(string backup, string productFolder, string failedFile)
+        {
+            try
+            {
+                foreach (string file in ReplacedFiles.TakeWhile(f => f != failedFile))
+                {
+                    File.Copy(backup + "\\" + file, productFolder + "\\" + file, true);
+                }
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+            return true;
         }
 
         
