@@ -311,21 +311,18 @@ namespace AVS2
                     using (System.Net.WebResponse response = request.GetResponse())
                     {
                         Log("ConnectToServer(): Got response from server.");
-                        using (Stream reqStream = new MemoryStream())
+                        System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        using (StreamReader responseReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                         {
-                            System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                            using (StreamReader responseReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
-                            {
-                                string responseResult = responseReader.ReadToEnd();
-                                // The response body must be a JSON string holding a Guid. Any
-                                // other shape throws and lands in the catch-all below, which
-                                // clears the session.
-                                SessionID = (Guid)serializer.Deserialize(responseResult, typeof(Guid));
-                            }
-
-                            Log("ConnectToServer(): SUCCESS");
-                            return SessionID != Guid.Empty;
+                            string responseResult = responseReader.ReadToEnd();
+                            // The response body must be a JSON string holding a Guid. Any
+                            // other shape throws and lands in the catch-all below, which
+                            // clears the session.
+                            SessionID = (Guid)serializer.Deserialize(responseResult, typeof(Guid));
                         }
+
+                        Log("ConnectToServer(): SUCCESS");
+                        return SessionID != Guid.Empty;
                     }
                 }
                 catch (System.Net.WebException ex)
@@ -691,20 +688,20 @@ namespace AVS2
 
             if (DialogResult.OK == MessageBox.Show(null, saveText, saveCaptionText, MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation))
             {
-                SaveFileDialog SaveFileDialog1 = new SaveFileDialog();
-                SaveFileDialog1.Filter = "Debriefing Files (*.ssx) |*.ssx";
-                SaveFileDialog1.FilterIndex = 0;
+                SaveFileDialog saveFileDialog = new SaveFileDialog();
+                saveFileDialog.Filter = "Debriefing Files (*.ssx) |*.ssx";
+                saveFileDialog.FilterIndex = 0;
                 if (SessionSavePath == null)
                 {
                     SessionSavePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 }
-                SaveFileDialog1.InitialDirectory = SessionSavePath;
-                if (SaveFileDialog1.ShowDialog() == DialogResult.OK)
+                saveFileDialog.InitialDirectory = SessionSavePath;
+                if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     lock (lockObject)
                     {
                         bool saved = false;
-                        using (FileStream fs = new FileStream(SaveFileDialog1.FileName, FileMode.Create, FileAccess.Write))
+                        using (FileStream fs = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write))
                         {
                             ICSharpCode.SharpZipLib.Zip.ZipOutputStream zos = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fs);
                             // The zip stream does not close the FileStream. The enclosing using
@@ -768,7 +765,7 @@ namespace AVS2
                         // A folder that cannot be read, or a failed write, leaves no file behind.
                         if (!saved)
                         {
-                            File.Delete(SaveFileDialog1.FileName);
+                            File.Delete(saveFileDialog.FileName);
                             MessageBox.Show("The session data could not be saved!");
                             return false;
                         }
@@ -834,7 +831,7 @@ namespace AVS2
 
         private static string[] tryGetFiles(string folder)
         {
-            string[] dirs =  null;
+            string[] files =  null;
 
             try
             {
@@ -842,13 +839,13 @@ namespace AVS2
                 // The listing includes all subdirectories, which is why zip entry names can
                 // contain folder parts. Any I/O or access error returns null instead of a partial
                 // list.
-                dirs = Directory.GetFiles(folder, "*.*", System.IO.SearchOption.AllDirectories);
+                files = Directory.GetFiles(folder, "*.*", System.IO.SearchOption.AllDirectories);
             }
             catch
             {
                 return null;
             }
-            return dirs;
+            return files;
         }
 
         public static bool ImportVideoSession(string id, string videoId, int timeStamp = 0)
@@ -895,7 +892,7 @@ namespace AVS2
 
             try
             {
-                System.Net.WebRequest request = CreateRequest(string.Format(@"keepalive"), @"POST");
+                System.Net.WebRequest request = CreateRequest(@"keepalive", @"POST");
                 if (request != null)
                 {
                     // The flag is set before the asynchronous call and cleared at the start of the
@@ -926,7 +923,7 @@ namespace AVS2
             {
                 busyWakingUp = false;
                 System.Net.WebRequest request = result.AsyncState as System.Net.WebRequest;
-                using (System.Net.WebResponse response = request.EndGetResponse(result) as System.Net.HttpWebResponse)
+                using (System.Net.WebResponse response = request.EndGetResponse(result))
                 {
                     long lenght = response.ContentLength;
 
