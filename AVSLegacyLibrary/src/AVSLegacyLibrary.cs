@@ -110,10 +110,6 @@ namespace AVSLegacyLibrary
                 string content = File.ReadAllText(workFile, Encoding.GetEncoding(1252));
 
                 Log("Create data");
-                Recording rec = new Recording();
-                rec.SessionAddress = sessionTarget;
-                rec.SessionGuid = sessionGuid;
-
                 string data = @"<Recording><SessionAddress>" + sessionTarget + @"</SessionAddress><SessionGuid>" + sessionGuid + @"</SessionGuid></Recording>";
             
                 Log("Look for all records");
@@ -150,8 +146,6 @@ namespace AVSLegacyLibrary
                 } while (index != -1);
 
                 Log("Write altered content");
-                // A new file name is used so that other processes working with the data load the
-                // file again.
                 workFile = workFile + ".2.264"; // This is just to make other process that works with the data load the file again
                 File.WriteAllText(workFile, content, Encoding.GetEncoding(1252));
 
@@ -214,7 +208,6 @@ namespace AVSLegacyLibrary
         public AVSLegacySupportSettings()
         {
             this.TargetAddress = "192.168.1.100";
-            // Keep-alive is given in minutes.
             this.KeepAlive = 5; //in minutes
             this.Logging = true;
         }
