@@ -130,9 +130,7 @@ namespace AvsLegacyDebriefLauncher
                     }
                 }
 
-                var tempResult = EvaluateDebriefAndLaunch(filePath, tempFilePath, languageToUse, uploadStartedCallback);
-
-                return tempResult;
+                return EvaluateDebriefAndLaunch(filePath, tempFilePath, languageToUse, uploadStartedCallback);
             }
             catch (Exception ex)
             {
@@ -314,7 +312,6 @@ namespace AvsLegacyDebriefLauncher
             else
             {
                 // Load SimView Results
-                DebriefSection tempSection = new DebriefSection();
 
                 // Find an AVS video file to load data out of
                 List<string> videoFiles = new List<string>();
@@ -846,7 +843,7 @@ namespace AvsLegacyDebriefLauncher
             {
                 // Reading the base stream directly bypasses the reader's own decoding; the blocks
                 // are decoded as UTF-8 by one decoder, which keeps a character split between two.
-                int bytesRead = dspr2ReadStreamReader.BaseStream.Read(tempBytes, 0, 200000);
+                int bytesRead = dspr2ReadStreamReader.BaseStream.Read(tempBytes, 0, tempBytes.Length);
                 if (bytesRead == 0)
                 {
                     break;
