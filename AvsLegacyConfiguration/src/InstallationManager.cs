@@ -138,16 +138,13 @@ namespace AvsLegacyConfiguration
 
             try
             {
-                string registry_path = pi.RegistryPath;
-                var kv = Registry.GetValue(registry_path, pi.RegistryValue, null);
+                var kv = Registry.GetValue(pi.RegistryPath, pi.RegistryValue, null);
                 if (kv == null)
                 {
                     id.SetStatus(InstallationStatus.NotInstalled);
                 }
                 else
                 {
-                    string path = kv.ToString();
-                    string productFolder = path + "\\" + pi.FilePath;
                     string backup = GetBackupPath(pi);
 
                     if (pi.NeedReplaceDll)
@@ -196,8 +193,7 @@ namespace AvsLegacyConfiguration
         /// <returns></returns>
         protected bool IsSupportInstalled(ProductInfo pi)
         {
-            string registry_path = pi.RegistryPath;
-            var kv = Registry.GetValue(registry_path, pi.RegistryValue, null);
+            var kv = Registry.GetValue(pi.RegistryPath, pi.RegistryValue, null);
             if (kv != null)
             {
                 string path = kv.ToString();
@@ -543,8 +539,7 @@ namespace AvsLegacyConfiguration
                     return new List<string>();
                 }
 
-                string registry_path = pi.RegistryPath;
-                var kv = Registry.GetValue(registry_path, pi.RegistryValue, null);
+                var kv = Registry.GetValue(pi.RegistryPath, pi.RegistryValue, null);
                 if (kv == null)
                 {
                     return new List<string>();
@@ -661,8 +656,7 @@ namespace AvsLegacyConfiguration
             {
                 string backup = GetBackupPath(pi);
 
-                string registry_path = pi.RegistryPath;
-                var kv = Registry.GetValue(registry_path, pi.RegistryValue, null);
+                var kv = Registry.GetValue(pi.RegistryPath, pi.RegistryValue, null);
                 if (kv == null)
                 {
                     return new List<string>();
@@ -679,8 +673,6 @@ namespace AvsLegacyConfiguration
                 {
                     try
                     {
-                        // This value is never used; the restore copies from the backup folder.
-                        string replacementSource = Path.GetDirectoryName(Application.ExecutablePath)+ "\\" + file;
                         string replacedTarget = productFolder + "\\" + file;
                         string backupSource = backup + "\\" + file;
 
