@@ -312,7 +312,6 @@ namespace AvsLegacyDebriefLauncher
             else
             {
                 // Load SimView Results
-
                 // Find an AVS video file to load data out of
                 List<string> videoFiles = new List<string>();
                 // With no sections the package is searched for the unsectioned video names; only
